@@ -18,6 +18,7 @@ namespace KNmPcoggBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPcoggWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmPcoggWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPcoggWCF/AS_GetParams", ReplyAction="http://kactus/IKNmPcoggWCF/AS_GetParamsResponse")]
