@@ -46,9 +46,9 @@ namespace KNmPcoggBD
 
         public KNmPcogg() {}
         /// <summary>
-        /// Rebuilds the channel and replays the cached login. A login result of 1 is treated as
-        /// failure and raised with the server's error text. Any other result, including 0 from a
-        /// swallowed communication error, lets the caller retry.
+        /// Rebuilds the channel and replays the cached login. A login result of 1, also returned
+        /// for a communication or timeout failure, is raised with its error text. Any other
+        /// result lets the caller retry.
         /// </summary>
         private void InicializaServer()
         {
@@ -60,8 +60,8 @@ namespace KNmPcoggBD
         }
 
         /// <summary>
-        /// A communication or timeout failure triggers one reconnect and one retry. A second
-        /// failure escapes from inside the catch block without being wrapped.
+        /// A communication failure triggers one reconnect and one retry. A second failure escapes
+        /// from inside the catch block without being wrapped.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData){
 
@@ -81,11 +81,10 @@ namespace KNmPcoggBD
                 object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (Result == null) ? DBNull.Value : Result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (Result == null) ? DBNull.Value : Result;
+                // The server may already have applied the delta, so a timeout is not retried.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -344,18 +343,17 @@ namespace KNmPcoggBD
             }
             catch (CommunicationException coms)
             {
-                // Communication and timeout failures return 0 instead of throwing, and the error
-                // text goes into p_txtError. Because InicializaServer only rejects 1, these cases
-                // still count as a successful re-login there.
+                // Communication and timeout failures return 1 instead of throwing, and the error
+                // text goes into p_txtError, so InicializaServer rejects them.
                 p_data_out = 0;
                 p_txtError = coms.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -539,8 +537,7 @@ namespace KNmPcoggBD
 
 
         /// <summary>
-        /// Both communication and timeout failures reconnect and send the same statement a second
-        /// time.
+        /// A communication failure reconnects and sends the same statement a second time.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError){
             object[] Parr;
@@ -567,15 +564,10 @@ namespace KNmPcoggBD
                 pDataOUT = pDataOUT1;
                 return i;
             }
-            catch (TimeoutException)
+            catch (TimeoutException er)
             {
-                InicializaServer();
-
-                Parr = (object[])pDataIN;
-                object[] pDataOUT1;
-                int i = com.EjecutarSQL(Parr, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
-                return i;
+                // The server may already have run the statement, so a timeout is not retried.
+                throw new COMException(er.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -586,10 +578,11 @@ namespace KNmPcoggBD
 
        
 		/// <summary>
-		/// Always creates a new channel and does not close the old one.
+		/// Always creates a new channel and aborts the old one.
 		/// </summary>
 		public void Set_Appserver(String valueA, String valueB)
         {
+            if (com != null) ((IClientChannel)com).Abort();
             this.g_valueA = valueA;
             this.g_valueB = valueB;
             com = new KactusDiscovery.ServiceWrapper<IKNmPcoggWCF>(valueA, valueB).Channel;

@@ -1,8 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using KNmPcoggBD;
 using Xunit;
 
@@ -26,8 +29,49 @@ public class KNmPcoggTests : IDisposable
         return kn;
     }
 
+    private volatile bool retener;
+
+    /// <summary>
+    /// Relays each connection to the stand-in; once retener is set, the next answer on that
+    /// connection and all after it are held back, so the call times out after the server ran it.
+    /// </summary>
+    private TcpListener Rele()
+    {
+        TcpListener rele = new TcpListener(IPAddress.Loopback, 0);
+        rele.Start();
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                NetworkStream ida = (await rele.AcceptTcpClientAsync()).GetStream();
+                NetworkStream vuelta = new TcpClient("127.0.0.1", ((IPEndPoint)servidor.LocalEndpoint).Port).GetStream();
+                _ = ida.CopyToAsync(vuelta);
+                _ = Task.Run(async () =>
+                {
+                    byte[] bloque = new byte[65536];
+                    bool retenida = false;
+                    for (int n; (n = await vuelta.ReadAsync(bloque)) > 0;)
+                    {
+                        retenida |= retener;
+                        retener = false;
+                        if (!retenida) await ida.WriteAsync(bloque, 0, n);
+                    }
+                });
+            }
+        });
+        return rele;
+    }
+
+    private KNmPcogg ConTiempoAgotado(TcpListener rele)
+    {
+        KNmPcogg kn = Conectar(rele);
+        ((IContextChannel)typeof(KNmPcogg).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kn)).OperationTimeout = TimeSpan.FromSeconds(1);
+        retener = true;
+        return kn;
+    }
+
     [Fact]
-    public void ProgramLogin_SinServidor_Devuelve0ConElMensajeDelTransporte()
+    public void ProgramLogin_SinServidor_Devuelve1ConElMensajeDelTransporte()
     {
         TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
         libre.Start();
@@ -38,7 +82,7 @@ public class KNmPcoggTests : IDisposable
         kn.Set_Appserver("127.0.0.1", puerto);
         int r = kn.ProgramLogin(new object[] { "ana", "clave" }, out object salida, out string error);
 
-        Assert.Equal(0, r);
+        Assert.Equal(1, r);
         Assert.Contains("127.0.0.1:" + puerto, error);
     }
 
@@ -145,6 +189,25 @@ public class KNmPcoggTests : IDisposable
         finally
         {
             breve.Stop();
+        }
+    }
+
+    [Fact]
+    public void TrasUnTiempoAgotado_NoRepiteLaEscritura()
+    {
+        TcpListener rele = Rele();
+        try
+        {
+            object propios = null;
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => ConTiempoAgotado(rele).AS_ApplyUpdates("Empleados", "cambio", 0, out int errores, ref propios)).Message);
+
+            KNmPcogg kn = ConTiempoAgotado(rele);
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => kn.EjecutarSQL(new object[] { "UPDATE" }, out object salida, out string error)).Message);
+            Assert.Equal(0, kn.EjecutarSQL(new object[] { "UPDATE" }, out object salida, out string error));
+        }
+        finally
+        {
+            rele.Stop();
         }
     }
 
