@@ -1,10 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-using System.Timers;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
 using KactusDiscovery;
 using KNmPcoggBD.ServiceReference;
 
