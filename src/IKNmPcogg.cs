@@ -10,7 +10,7 @@ namespace KNmPcoggBD
         /// Stores the server location and opens the channel. It must come before ProgramLogin or
         /// any other call.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// A result of 1 means login failed, with p_txtError holding the reason. Communication and

@@ -32,8 +32,8 @@ namespace KNmPcoggBD
 		/// The two values last passed to Set_Appserver, kept so a reconnect builds the channel
 		/// against the same target.
 		/// </summary>
-		private String g_valueA;
-        private String g_valueB;
+		private String g_host;
+        private String g_port;
 
         /// <summary>
         /// Shown to the caller on most timeout and communication failures in place of the
@@ -49,7 +49,7 @@ namespace KNmPcoggBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -577,12 +577,12 @@ namespace KNmPcoggBD
 		/// <summary>
 		/// Always creates a new channel and aborts the old one.
 		/// </summary>
-		public void Set_Appserver(String valueA, String valueB)
+		public void Set_Appserver(String host, String port)
         {
             if (com != null) ((IClientChannel)com).Abort();
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<IKNmPcoggWCF>(valueA, valueB).Channel;
+            this.g_host = host;
+            this.g_port = port;
+            com = new ServiceWrapper<IKNmPcoggWCF>(host, port).Channel;
         }
 
         /// <summary>
