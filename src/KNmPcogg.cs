@@ -302,9 +302,9 @@ namespace KNmPcoggBD
             {
                 throw new COMException(fault.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException coms)
             {
-                throw new COMException(com.Message);
+                throw new COMException(coms.Message);
             }
             catch (TimeoutException ex)
             {
@@ -392,9 +392,9 @@ namespace KNmPcoggBD
             {
                 throw new COMException(fault.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException coms)
             {
-                throw new COMException(com.GetType().FullName + Message);
+                throw new COMException(coms.GetType().FullName + Message);
             }
             catch (TimeoutException ex)
             {
@@ -417,9 +417,9 @@ namespace KNmPcoggBD
             {
                 throw new COMException(fault.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException coms)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(coms.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException ex)
             {
@@ -441,9 +441,9 @@ namespace KNmPcoggBD
             {
                 throw new COMException(fault.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException coms)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(coms.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException er)
             {
@@ -468,9 +468,9 @@ namespace KNmPcoggBD
             {
                 throw new COMException(fault.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException coms)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(coms.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException er)
             {
@@ -493,9 +493,9 @@ namespace KNmPcoggBD
             {
                 throw new COMException(fault.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException coms)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(coms.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException er)
             {
@@ -518,9 +518,9 @@ namespace KNmPcoggBD
             {
                 throw new COMException(fault.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException coms)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(coms.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException er)
             {
