@@ -109,8 +109,7 @@ namespace KNmPcoggBD
 
             object[] Params_Cargada;
 
-            // The DBNull test is always true at this point, since DBNull was replaced just above.
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 Params_Cargada = (object[])Params;
             }
