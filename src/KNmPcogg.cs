@@ -382,8 +382,7 @@ namespace KNmPcoggBD
             try
             {
                 object[] data_Salida;
-                int retorno;
-                retorno = com.Generic(data_Cargada, out data_Salida);
+                int retorno = com.Generic(data_Cargada, out data_Salida);
                 pDataOUT = data_Salida;
                 return retorno;
             }
