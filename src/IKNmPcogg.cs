@@ -14,7 +14,7 @@ namespace KNmPcoggBD
 
         /// <summary>
         /// A result of 1 means login failed, with p_txtError holding the reason. Communication and
-        /// timeout errors return 0 with the transport message.
+        /// timeout errors return 1 with the transport message.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
